@@ -1,0 +1,14 @@
+namespace NorviVik
+{
+    /// <summary>
+    /// Kind of mapping applied to a property.
+    /// </summary>
+    public enum AttributeType
+    {
+        ID,
+        Reference,
+        Map,
+        ManyToOne,
+        ManyToMany
+    }
+}
