@@ -1,5 +1,4 @@
 using System;
-using Aspectus;
 
 namespace AspectusExtensions.Attributes
 {

@@ -1,7 +1,5 @@
 using NorviVik;
-using Utilities.DataTypes;
 using Gestalt.Core.BaseObjects;
-using Gestalt.Core.CoreObjects;
 
 namespace ExampleSite.BusinessObjects
 {

@@ -2,3 +2,4 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: AssemblyVersion("1.0.0.0")]
+[assembly: InternalsVisibleTo("Tests")]

@@ -16,11 +16,11 @@ namespace NorviVik
         {
             string[] tokens = null;
             // A value-type property is boxed to object, so the body is a Convert node. For x =>
-            // x.ID with an int ID, the text "Convert(x.ID)" is stripped to "x.ID". The type is
-            // taken from the operand (int), not from object.
+            // x.ID with an int ID, the text "Convert(x.ID)" (under Mono "Convert(x.ID, Object)")
+            // is stripped to "x.ID". The type is taken from the operand (int), not from object.
             if (expression.Body.NodeType == ExpressionType.Convert)
             {
-                Property.Name = expression.Body.ToString().Replace("Convert(", "").Replace(")", "");
+                Property.Name = expression.Body.ToString().Replace("Convert(", "").Replace(")", "").Split(',')[0];
                 tokens = Property.Name.Split('.');
                 // Only the last member is kept, so x.Address.City is recorded as "City".
                 Property.Name = tokens[tokens.Length - 1];

@@ -1,5 +1,7 @@
 using System.Web.Configuration;
 using System.Configuration;
+using System.Configuration.Provider;
+using NorviVik.SQL;
 using NorviVik.Cache.Interfaces;
 
 namespace NorviVik.Cache
@@ -43,12 +45,13 @@ namespace NorviVik.Cache
                         // provider.
                         cfg = new ProviderConfigSection();
                         cfg.Providers.Add(new ProviderSettings("ASPNetCache", "NorviVik.Cache.ASPNet"));
+                        cfg.DefaultProvider = "ASPNetCache";
                         ProvidersHelper.InstantiateProviders(cfg.Providers, _Providers, typeof(ICache));
                     }
 
                     // The default provider name comes from whichever section succeeded; a name
                     // absent from the collection leaves _Provider null.
-                    _Provider = _Providers[cfg.DefaultProvider];
+                    _Provider = (ICache)_Providers[cfg.DefaultProvider];
                 }
             }
         }

@@ -59,6 +59,8 @@ namespace NorviVik.SQL.SQLServer
             {
                 Class = null;
             }
+            // A loaded object is of the derived type; as in Save, its class is its base type's.
+            Class = Class ?? ClassManager[Object.GetType().BaseType];
             // The cache entry is removed before the row is deleted, using the same "TypeName_id"
             // key that SelectByID reads.
             if (Class != null && Cache != null)

@@ -1,9 +1,11 @@
 namespace NorviVik.SQL.Interfaces.SQL
 {
     using System;
+    using System.Data;
     using System.Linq.Expressions;
     using NorviVik.Reflection;
     using NorviVik.SQL.Enums;
+    using NorviVik.SQL.SQLServer.Statements;
     using Utilities.SQLHelper;
 
     /// <summary>
@@ -49,6 +51,23 @@ namespace NorviVik.SQL.Interfaces.SQL
         /// <param name="Class">the meta data of the class being modified</param>
         internal virtual void SetupSQL(SQLHelper Helper, Class Class)
         {
+            // Appends "WHERE <column> <operator> @<column>" and binds the value; Between binds the
+            // two items of a two-item array as @<column>0 and @<column>1.
+            string Column = AppendedString + _ColumnName;
+            string Parameter = "@" + _ColumnName;
+            SqlDbType Type = GlobalFunctions.GetSQLType(_ColumnType);
+            if (_Constraint == Operators.Between)
+            {
+                Array Values = (Array)_Value;
+                Helper.AddParameter(Parameter + "0", Values.GetValue(0), Type);
+                Helper.AddParameter(Parameter + "1", Values.GetValue(1), Type);
+                Helper.Command += " WHERE " + Column + " BETWEEN " + Parameter + "0 AND " + Parameter + "1";
+            }
+            else
+            {
+                Helper.AddParameter(Parameter, _Value, Type);
+                Helper.Command += " WHERE " + Column + " " + new[] { "=", "<", ">", "<=", ">=", "<>", "LIKE" }[(int)_Constraint] + " " + Parameter;
+            }
         }
 
         /// <summary>
@@ -74,10 +93,10 @@ namespace NorviVik.SQL.Interfaces.SQL
                 if (Expression.Body.NodeType == ExpressionType.Convert)
                 {
                     // Value-type properties are boxed to object, so the body reads like
-                    // "Convert(x.Age)". Stripping the wrapper and keeping the text after the last
-                    // dot gives "Age". Every ")" is removed, so a body that calls a method also
-                    // loses its closing parentheses.
-                    _ColumnName = Expression.Body.ToString().Replace("Convert(", "").Replace(")", "");
+                    // "Convert(x.Age)" (under Mono "Convert(x.Age, Object)"). Stripping the wrapper
+                    // and keeping the text after the last dot gives "Age". Every ")" is removed, so
+                    // a body that calls a method also loses its closing parentheses.
+                    _ColumnName = Expression.Body.ToString().Replace("Convert(", "").Replace(")", "").Split(',')[0];
                     string[] Split = _ColumnName.Split(new[] { "." }, StringSplitOptions.None);
                     _ColumnName = Split[Split.Length - 1];
 

@@ -5,6 +5,7 @@ namespace NorviVik.SQL.Interfaces.SQL
   using System.Data;
   using System.Linq;
   using System.Text;
+  using Attribute = NorviVik.Attribute;
 
   using NorviVik.SQL.SQLServer.Statements.Constraints;
   

@@ -67,7 +67,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 		/// <param name="Object">The object whose lists are deleted.</param>
 		/// <param name="Helper">The Helper instance.</param>
 		/// <param name="ObjectType">The Type of the Object passed in.</param>
-		private void DeleteLists(object Object, SQLHelper Helper, Type ObjectType)
+		internal void DeleteLists(object Object, SQLHelper Helper, Type ObjectType)
 		{
 			// This reads the key after SetID, so on a fresh insert it is the generated value.
 			object IDValue = ObjectType.GetProperty(_Class.IDField.Name).GetValue(Object, null);
@@ -119,18 +119,39 @@ namespace NorviVik.SQL.SQLServer.Statements
                         Helper.Close();
                     }
                 }
+                else if (type != null && type is List)
+                {
+                    try
+                    {
+                        Helper.Command = type.Name + "_Delete";
+                        Helper.CommandType = CommandType.StoredProcedure;
+                        Helper.ClearParameters();
+
+                        Helper.Open();
+                        Helper.AddParameter("@" + ((List)type).IDName + "_", IDValue, ((List)type).IDType);
+                        Helper.ExecuteNonQuery();
+                    }
+                    catch
+                    {
+                    }
+                    finally
+                    {
+                        Helper.Close();
+                    }
+                }
 			}
 
 			#endregion
 		}
 
-		private void UpdateMainProperties(object Object, Type ObjectType, SQLHelper Helper)
+		protected void UpdateMainProperties(object Object, Type ObjectType, SQLHelper Helper)
 		{
 			// Unlike SetupProperties, the plain-column branch also passes the primary key, which
 			// the update procedure needs to find the row.
 			try
 			{
 				Helper.Command = _Class.OriginalType.Name + "_Update";
+				Helper.ClearParameters();
 
 				Helper.Open();
 				foreach (IDataType type in Columns)
@@ -193,7 +214,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			}
 		}
 
-		private void CascadeSave(Object Object, Type ObjectType)
+		protected void CascadeSave(Object Object, Type ObjectType)
 		{
 			// One session serves every cascaded object of this call.
 			Session session = Factory.CreateSession();
@@ -256,7 +277,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			}
 		}
 
-		private void SetupLists(object Object, SQLHelper Helper, Type ObjectType)
+		protected void SetupLists(object Object, SQLHelper Helper, Type ObjectType)
 		{
 			foreach (IDataType type in Columns)
 			{

@@ -114,11 +114,11 @@ namespace NorviVik.SQL.SQLServer.Statements
                         //the many to one field
                         if (((DataTypes.ManyToOneClassType)dt)._Class.OriginalType.Name.Equals(((DataTypes.ManyToOneClassType)dt)._MappedClass.OriginalType.Name))
                         {
-                            Helper.Command = dt.Attribute.MappedProperty + "_Select_Child" + _Class.OriginalType.Name;                           
+                            Helper.Command = dt.Attribute.MappedProperty + "_Select_" + _Class.OriginalType.Name + "_Child";                           
                         }
                         else
                         {
-                            Helper.Command = dt.Attribute.MappedProperty + "_Select" + _Class.OriginalType.Name;
+                            Helper.Command = dt.Attribute.MappedProperty + "_Select_" + _Class.OriginalType.Name;
                         }
                         Helper.ClearParameters();
                         try
@@ -138,7 +138,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                                 }
                                 else
                                 {
-                                    o = Helper.GetParameter(_Class.OriginalType.Name + "_" + IDField.Name + "_", null);
+                                    o = Helper.GetParameter(((DataTypes.ManyToOneClassType)dt)._MappedClass.OriginalType.Name + "_" + ((DataTypes.ManyToOneClassType)dt).MappedIDField.Name + "_", null);
                                 }
                                 fi.SetValue(ClassInstance, o);
                             }
