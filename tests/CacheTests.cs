@@ -15,7 +15,7 @@ namespace Tests
     {
         private static void RenameBehindNorviVik(int ID, string Name)
         {
-            SQLHelper helper = new SQLHelper("UPDATE Customer_ SET Name = @Name WHERE ID = @ID", "Data Source=testdata;Initial Catalog=Tests;", CommandType.Text);
+            SQLHelper helper = new SQLHelper("UPDATE Customer_ SET Name = @Name WHERE ID = @ID", Model.TestDatabase.ConnectionString, CommandType.Text);
             helper.AddParameter("@Name", Name, 50);
             helper.AddParameter("@ID", ID, SqlDbType.Int);
             helper.ExecuteNonQuery();
@@ -48,14 +48,17 @@ namespace Tests
         [Fact]
         public void WithNoCacheSectionTheASPNetCacheServesSelects()
         {
+            // Factory reads its section first: once WebConfigurationManager has been used, Mono's
+            // ConfigurationManager no longer sees the test assembly's .config.
+            Session session = Factory.CreateSession();
             Assert.IsType<ASPNet>(new ProviderManager().CurrentProvider);
-            ServesSelectsFromTheCache(Factory.CreateSession());
+            ServesSelectsFromTheCache(session);
         }
 
         [Fact]
         public void GenericCacheServesSelects()
         {
-            Provider provider = new Provider { ConnectionString = "Data Source=testdata;Initial Catalog=Tests;", ClassManager = new NorviVik.Reflection.ClassManager(typeof(Customer).Assembly) };
+            Provider provider = new Provider { ConnectionString = Model.TestDatabase.ConnectionString, ClassManager = new NorviVik.Reflection.ClassManager(typeof(Customer).Assembly) };
             ServesSelectsFromTheCache(new Session(provider, new GenericCache()));
         }
     }

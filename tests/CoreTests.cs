@@ -85,7 +85,7 @@ namespace Tests
             Customer kept = NewCustomer("Eve");
             session.Save(kept);
 
-            Provider provider = new Provider { ConnectionString = "Data Source=testdata;Initial Catalog=Tests;", ClassManager = new NorviVik.Reflection.ClassManager(typeof(Customer).Assembly) };
+            Provider provider = new Provider { ConnectionString = Model.TestDatabase.ConnectionString, ClassManager = new NorviVik.Reflection.ClassManager(typeof(Customer).Assembly) };
             provider.Create();
             Assert.Equal("Eve", ((Customer)provider.SelectByID<Customer>(kept.ID)).Name);
             Customer next = NewCustomer("Fay");

@@ -4,6 +4,14 @@ using NorviVik;
 
 namespace Tests.Model
 {
+    /// <summary>
+    /// The database that the tests' App.config names.
+    /// </summary>
+    public static class TestDatabase
+    {
+        public const string ConnectionString = "Data Source=testdata;Initial Catalog=Tests;";
+    }
+
     public class Customer
     {
         public virtual int ID { get; set; }

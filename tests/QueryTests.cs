@@ -67,7 +67,7 @@ namespace Tests
         [Fact]
         public void SelectStoredProcedureRunsACallersProcedure()
         {
-            SQLHelper helper = new SQLHelper("CREATE PROCEDURE dbo.CheapProducts\n@Below Float\nAS\nSELECT ID FROM Product_ WHERE Price < @Below ORDER BY Name", "Data Source=testdata;Initial Catalog=Tests;", CommandType.Text);
+            SQLHelper helper = new SQLHelper("CREATE PROCEDURE dbo.CheapProducts\n@Below Float\nAS\nSELECT ID FROM Product_ WHERE Price < @Below ORDER BY Name", Model.TestDatabase.ConnectionString, CommandType.Text);
             helper.ExecuteNonQuery();
             List<Product> products;
             Factory.CreateSession().SelectStoredProcedure(out products, "CheapProducts", new List<IVariable> { new IVariable("Below", 3.0, SqlDbType.Float) });

@@ -13,7 +13,7 @@ namespace Tests
     {
         private static int Count(string Table, string Column, int ID)
         {
-            SQLHelper helper = new SQLHelper("SELECT COUNT(*) FROM " + Table + " WHERE " + Column + " = @ID", "Data Source=testdata;Initial Catalog=Tests;", CommandType.Text);
+            SQLHelper helper = new SQLHelper("SELECT COUNT(*) FROM " + Table + " WHERE " + Column + " = @ID", Model.TestDatabase.ConnectionString, CommandType.Text);
             helper.AddParameter("@ID", ID, SqlDbType.Int);
             return System.Convert.ToInt32(helper.ExecuteScalar());
         }
@@ -78,13 +78,13 @@ namespace Tests
         }
 
         [Fact]
-        public void ManyToManyAndValueListsLoadAndAreNotDoubledBySavingTwice()
+        public void ManyToManyLinksPostsAndTagsAndSavingTwiceDoesNotDoubleThem()
         {
             Session session = Factory.CreateSession();
             Tag news = new Tag { Name = "news" }, tech = new Tag { Name = "tech" };
             session.Save(news);
             session.Save(tech);
-            Post post = new Post { Title = "Tagged", Tags = new List<Tag> { news, tech }, Keywords = new List<string> { "b", "a", "c" } };
+            Post post = new Post { Title = "Tagged", Tags = new List<Tag> { news, tech } };
             session.Save(post);
             session.Save(post);
 
@@ -93,12 +93,23 @@ namespace Tests
             session.Select(post.ID, out loaded);
             session.Select(tech.ID, out loadedTag);
             Assert.Equal(new[] { "news", "tech" }, loaded.Tags.Select(x => x.Name));
-            Assert.Equal(new[] { "b", "a", "c" }, loaded.Keywords);
             Assert.Equal("Tagged", Assert.Single(loadedTag.Posts).Title);
-
             loaded.Title = "Retitled";
             session.Save(loaded);
             Assert.Equal(2, Count("Post_Tags", "Post_ID_", post.ID));
+        }
+
+        [Fact]
+        public void ValueListsComeBackInOrderAndSavingTwiceDoesNotDoubleThem()
+        {
+            Session session = Factory.CreateSession();
+            Post post = new Post { Title = "Words", Keywords = new List<string> { "b", "a", "c" } };
+            session.Save(post);
+            session.Save(post);
+
+            Post loaded;
+            session.Select(post.ID, out loaded);
+            Assert.Equal(new[] { "b", "a", "c" }, loaded.Keywords);
             Assert.Equal(3, Count("Post_Keywords", "ID_", post.ID));
         }
 
