@@ -22,8 +22,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// A select by key is served from the cache; a saved loaded object replaces its entry
-        /// and a deleted one removes it.
+        /// A select by key is served from the cache; a saved loaded object replaces its entry,
+        /// a saved plain one is read again, and a deleted one removes it.
         /// </summary>
         private static void ServesSelectsFromTheCache(Session Session)
         {
@@ -39,6 +39,10 @@ namespace Tests
             Session.Save(loaded);
             Session.Select(customer.ID, out again);
             Assert.Equal("Hank", again.Name);
+            customer.Name = "Hugh";
+            Session.Save(customer);
+            Session.Select(customer.ID, out again);
+            Assert.Equal("Hugh", again.Name);
 
             Session.Delete(again);
             Session.Select(customer.ID, out again);

@@ -94,6 +94,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailingDatabaseFailsSavesAndSelects()
+        {
+            Provider provider = new Provider { ConnectionString = "Data Source=testdata;Initial Catalog=Missing;", ClassManager = new NorviVik.Reflection.ClassManager(typeof(Customer).Assembly) };
+            Session session = new Session(provider, null);
+            Customer stored = NewCustomer("Ida");
+            stored.ID = 1;
+            Assert.Throws<DataException>(() => session.Save(NewCustomer("Ian")));
+            Assert.Throws<DataException>(() => session.Save(stored));
+            Assert.Throws<DataException>(() => session.Select(1, out Customer _));
+        }
+
+        [Fact]
         public void ASessionWithoutProviderSavesAndSelectsNothing()
         {
             Session session = new Session();
@@ -112,8 +124,8 @@ namespace Tests
         [Fact]
         public void ColumnTypesConstraintsAndParametersAreWrittenAsSQLServerWantsThem()
         {
-            Assert.Equal(new[] { SqlDbType.Int, SqlDbType.NVarChar, SqlDbType.Float, SqlDbType.Float, SqlDbType.Bit, SqlDbType.DateTime, SqlDbType.UniqueIdentifier, SqlDbType.Int },
-                new[] { typeof(int), typeof(string), typeof(float), typeof(double), typeof(bool), typeof(DateTime), typeof(Guid), typeof(long) }.Select(GlobalFunctions.GetSQLType).ToArray());
+            Assert.Equal(new[] { SqlDbType.Int, SqlDbType.NVarChar, SqlDbType.Float, SqlDbType.Float, SqlDbType.Bit, SqlDbType.DateTime, SqlDbType.UniqueIdentifier, SqlDbType.BigInt, SqlDbType.Decimal, SqlDbType.Int },
+                new[] { typeof(int), typeof(string), typeof(float), typeof(double), typeof(bool), typeof(DateTime), typeof(Guid), typeof(long), typeof(decimal), typeof(byte) }.Select(GlobalFunctions.GetSQLType).ToArray());
 
             IDataType id = GlobalFunctions.GetSQLType(new NorviVik.Attribute { Name = "ID", Type = typeof(int), AttributeType = AttributeType.ID, AutoIncrement = true }, null, null);
             IDataType name = GlobalFunctions.GetSQLType(new NorviVik.Attribute { Name = "Name", Type = typeof(string), AttributeType = AttributeType.Reference, Length = 50 }, null, null);

@@ -48,8 +48,9 @@ namespace Tests.Model
     {
         public ProductMapping()
         {
-            ID(x => x.ID, true);
+            // The key needn't be the first column.
             Reference(x => x.Name, 50);
+            ID(x => x.ID, true);
             Reference(x => x.Price);
         }
     }

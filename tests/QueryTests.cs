@@ -62,6 +62,7 @@ namespace Tests
             List<Product> products;
             Factory.CreateSession().SelectSQLText(out products, "SELECT ID FROM Product_ WHERE Name = @Name", new List<IVariable> { new IVariable("Name", "Cherry", SqlDbType.NVarChar) });
             Assert.Equal(new[] { "Cherry" }, Names(products));
+            Assert.Throws<System.ArgumentException>(() => Factory.CreateSession().SelectSQLText(out products, "SELECT Name FROM Product_", new List<IVariable>()));
         }
 
         [Fact]
@@ -72,6 +73,7 @@ namespace Tests
             List<Product> products;
             Factory.CreateSession().SelectStoredProcedure(out products, "CheapProducts", new List<IVariable> { new IVariable("Below", 3.0, SqlDbType.Float) });
             Assert.Equal(new[] { "Apple", "Date" }, Names(products));
+            Assert.Throws<DataException>(() => Factory.CreateSession().SelectStoredProcedure(out products, "MissingProducts", new List<IVariable>()));
         }
 
         [Fact]

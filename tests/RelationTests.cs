@@ -126,6 +126,8 @@ namespace Tests
             Post loaded;
             session.Select(post.ID, out loaded);
             session.Delete(loaded);
+            session.Select(post.ID, out loaded);
+            Assert.Null(loaded);
 
             Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { Count("Post_", "ID", post.ID), Count("Blog_Posts", "Post_ID_", post.ID), Count("Post_Tags", "Post_ID_", post.ID), Count("Post_Keywords", "ID_", post.ID) });
         }

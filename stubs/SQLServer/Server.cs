@@ -174,6 +174,8 @@ namespace SQLServerStandIn
             private void CreateProcedure(string Text)
             {
                 string name = Unqualify(Regex.Match(Text, @"^\s*CREATE\s+PROC(?:EDURE)?\s+([\w.\[\]]+)", Options).Groups[1].Value);
+                if (Regex.IsMatch(Text, @"^\s*CREATE\s+PROC(?:EDURE)?\s+[\w.\[\]]+\s*\(?\s*,", Options))
+                    throw new DataException("Incorrect syntax near ','.");
                 Sqlite(connection =>
                 {
                     SqliteCommand command = new SqliteCommand("INSERT INTO __Procedures(Name, Text) VALUES (@Name, @Text)", connection);

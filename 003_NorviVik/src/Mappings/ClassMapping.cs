@@ -115,7 +115,7 @@ namespace NorviVik.Mappings
             AddAttribute(Property, expression);
         }
 
-        public void Map(System.Linq.Expressions.Expression<System.Func<T, Object>> expression, bool Cascade)
+        public void Map(System.Linq.Expressions.Expression<System.Func<T, Object>> expression, String MappedProperty, bool Cascade)
         {
             Attribute Property = new Attribute();
             Property.MappingType = AttributeType.Map;

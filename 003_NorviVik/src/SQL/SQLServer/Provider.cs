@@ -32,7 +32,8 @@ namespace NorviVik.SQL.SQLServer
             }
             bool Result = SQLBuilder.Save(ConnectionString, Object, Class, ClassManager);
             // Only when the exact type is not mapped is its base type tried, and only on that path
-            // is the cache written, under the key "TypeName_id", e.g. "Customer_42".
+            // is the cache written, under the key "TypeName_id", e.g. "Customer_42". A plain
+            // object's entry is removed, so the next SelectByID reads the saved row.
             if (Class == null)
             {
                 Class = ClassManager[Object.GetType().BaseType];
@@ -44,6 +45,12 @@ namespace NorviVik.SQL.SQLServer
                     // alter the cached entry.
                     Cache.Save(Class.OriginalType.Name + "_" + IDObject.ToString(), Utilities.Reflection.MakeShallowCopy(Object, true));
                 }
+            }
+            else if (Cache != null)
+            {
+                Object IDObject = Object.GetType().GetProperty(Class.IDField.Name).GetValue(Object, null);
+                if (Cache.Exists(Class.OriginalType.Name + "_" + IDObject.ToString()))
+                    Cache.Delete(Class.OriginalType.Name + "_" + IDObject.ToString());
             }
             return Result;
         }

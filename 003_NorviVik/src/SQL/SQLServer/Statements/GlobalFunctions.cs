@@ -30,9 +30,12 @@ namespace NorviVik.SQL.SQLServer.Statements
                 return SqlDbType.DateTime;
             else if (Type.FullName.StartsWith("System.Guid", StringComparison.CurrentCultureIgnoreCase))
                 return SqlDbType.UniqueIdentifier;
+            else if (Type.FullName.Equals("System.Int64", StringComparison.CurrentCultureIgnoreCase))
+                return SqlDbType.BigInt;
+            else if (Type.FullName.Equals("System.Decimal", StringComparison.CurrentCultureIgnoreCase))
+                return SqlDbType.Decimal;
 
-            // Unrecognised types, including Int64 and Decimal, come back as Int rather than
-            // failing.
+            // Unrecognised types come back as Int rather than failing.
             return SqlDbType.Int;
         }
 

@@ -28,8 +28,8 @@ namespace NorviVik.SQL.SQLServer.Statements
 		public override void Run(object Object, SQLHelper Helper)
 		{
 			Type t = Object.GetType();
-			// Any failure in the insert is swallowed, and the steps after the finally block still
-			// run with whatever key the object holds.
+			// A failure in the insert reaches the caller, and the steps after the finally block
+			// don't run.
 			try
 			{
 				Helper.Command = _Class.OriginalType.Name + "_Insert";
@@ -45,6 +45,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
@@ -93,6 +94,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                     }
                     catch
                     {
+                        throw;
                     }
                     finally
                     {
@@ -113,6 +115,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                     }
                     catch
                     {
+                        throw;
                     }
                     finally
                     {
@@ -133,6 +136,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                     }
                     catch
                     {
+                        throw;
                     }
                     finally
                     {
@@ -207,6 +211,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
@@ -341,6 +346,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                                 }
                                 catch
                                 {
+                                    throw;
                                 }
                                 finally
                                 {
@@ -382,6 +388,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                             }
                             catch
                             {
+                                throw;
                             }
                             finally
                             {
@@ -440,6 +447,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 							}
 							catch
 							{
+								throw;
 							}
 							finally
 							{
@@ -498,6 +506,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 							}
 							catch
 							{
+								throw;
 							}
 							finally
 							{
@@ -577,7 +586,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 
 					if (type is Int)
 					{
-						// A null IDValue throws here. Inside Run, that exception is swallowed.
+						// A null IDValue throws here, and Run passes that exception on.
 						prop.SetValue(Object, int.Parse(IDValue.ToString()), null);
 					}
 					else if (type is UniqueIdentifier)

@@ -35,11 +35,11 @@ namespace NorviVik.SQL.SQLServer.Statements
             //find the id field
             IDField = FindIDField(IDField);
             ReturnVal = LoadMainClass(IDValue, Helper, ReturnVal, IDField);
-            ReturnVal = LoadLists(IDValue, Helper, ReturnVal, IDField);
             if (ReturnVal != null)
             {
-                // Runs only when a row was found. The derived type must declare a public
-                // ClearChanged0, or GetMethod returns null and the call throws.
+                // Lists load, and ClearChanged0 runs, only when a row was found. The derived type
+                // must declare a public ClearChanged0, or GetMethod returns null and the call throws.
+                ReturnVal = LoadLists(IDValue, Helper, ReturnVal, IDField);
                 _Class.DerivedType.GetMethod("ClearChanged0").Invoke(ReturnVal, null);
             }
             return ReturnVal;
@@ -98,7 +98,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                                 dt.Attribute.Type.InvokeMember("Add", System.Reflection.BindingFlags.Default | System.Reflection.BindingFlags.InvokeMethod, null, l, new object[] { o });
                         }
                     }
-                    catch { }
+                    catch { throw; }
                     finally
                     {
                         Helper.Close();
@@ -143,7 +143,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                                 fi.SetValue(ClassInstance, o);
                             }
                         }
-                        catch { }
+                        catch { throw; }
                         finally
                         {
                             Helper.Close();
@@ -245,6 +245,7 @@ namespace NorviVik.SQL.SQLServer.Statements
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -283,13 +284,11 @@ namespace NorviVik.SQL.SQLServer.Statements
                     {
                         sb.Append(Delimiter + dt.CreateStoredProcedureParameter(true, false));
                         SelectAllFields.Append(dt.Name );
-
+                        Delimiter = ",\n";
                     }
                     SelectAllInLine.Append(InLineDelimiter + dt.Name);
-                    Delimiter = ",\n";
                     InLineDelimiter = ",";
                     Where.Append(dt.CreateStoredProcedureWhereClause());
-                    Delimiter = ",\n";
                 }
                 else if (dt != null && (dt is DataTypes.List || dt is DataTypes.ManyToManyClassType || dt is DataTypes.ManyToOneClassType))
                 {

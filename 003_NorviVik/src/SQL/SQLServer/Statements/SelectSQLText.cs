@@ -42,6 +42,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                 }
             }
             catch {
+                throw;
             }
             finally {
                 // Runs on every path, closing the helper even when execution or loading throws.

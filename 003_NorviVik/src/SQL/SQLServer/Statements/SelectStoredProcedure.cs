@@ -42,7 +42,7 @@ namespace NorviVik.SQL.SQLServer.Statements
                     oRV.Add(oObject);
                 }
             }
-            catch {}
+            catch { throw; }
             finally {
                 // Runs on every path, closing the helper even when execution or loading throws.
                 Helper.Close();
