@@ -173,8 +173,9 @@ namespace SQLServerStandIn
 
             private void CreateProcedure(string Text)
             {
-                string name = Unqualify(Regex.Match(Text, @"^\s*CREATE\s+PROC(?:EDURE)?\s+([\w.\[\]]+)", Options).Groups[1].Value);
-                if (Regex.IsMatch(Text, @"^\s*CREATE\s+PROC(?:EDURE)?\s+[\w.\[\]]+\s*\(?\s*,", Options))
+                Match header = Regex.Match(Text, @"^\s*CREATE\s+PROC(?:EDURE)?\s+([\w.\[\]]+)\s*\(?\s*(,)?", Options);
+                string name = Unqualify(header.Groups[1].Value);
+                if (header.Groups[2].Success)
                     throw new DataException("Incorrect syntax near ','.");
                 Sqlite(connection =>
                 {
