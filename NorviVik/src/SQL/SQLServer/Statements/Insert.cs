@@ -237,7 +237,6 @@ namespace NorviVik.SQL.SQLServer.Statements
 					{
 						if (type is ManyToManyClassType)
 						{
-							ManyToManyClassType c = (ManyToManyClassType)type;
 							Type t = obj.GetType();
 
 							// Collections are walked through their "Item" indexer and "Count"
@@ -247,8 +246,6 @@ namespace NorviVik.SQL.SQLServer.Statements
 
 							int collectionCount = (int)countProperty.GetValue(obj, null);
 
-							Type classType = c._MappedClass.OriginalType;
-
 							for (int i = 0; i < collectionCount; i++)
 							{
 								object tmp = indexProperty.GetValue(obj, new Object[] { i });
@@ -257,15 +254,12 @@ namespace NorviVik.SQL.SQLServer.Statements
 						}
 						else if (type is ManyToOneClassType && type.Attribute.Type.FullName.StartsWith("System.Collections.Generic.List", StringComparison.CurrentCultureIgnoreCase))
 						{
-							ManyToOneClassType c = (ManyToOneClassType)type;
 							Type t = obj.GetType();
 
 							PropertyInfo indexProperty = t.GetProperty("Item");
 							PropertyInfo countProperty = t.GetProperty("Count");
 
 							int collectionCount = (int)countProperty.GetValue(obj, null);
-
-							Type classType = c._MappedClass.OriginalType;
 
 							for (int i = 0; i < collectionCount; i++)
 							{
@@ -607,10 +601,10 @@ namespace NorviVik.SQL.SQLServer.Statements
 
 			// The separators are empty for the first emitted column, so no leading comma appears.
 			string prefix = "";
-			string prefix_ = "";
+			string namePrefix = "";
 
-			StringBuilder column_NamesBuilder = new StringBuilder();
-			StringBuilder column_NamesBuilder_ = new StringBuilder();
+			StringBuilder columnNamesBuilder = new StringBuilder();
+			StringBuilder parameterNamesBuilder = new StringBuilder();
 
 			foreach (IDataType type in Columns)
 			{
@@ -621,11 +615,11 @@ namespace NorviVik.SQL.SQLServer.Statements
                     if (!string.IsNullOrEmpty(type.CreateStoredProcedureParameter(false, true)))
                     {
                         Builder.Append(prefix + type.CreateStoredProcedureParameter(false, true));
-                        column_NamesBuilder.Append(prefix_ + type.Name);
-                        column_NamesBuilder_.Append(prefix_ + "@" + type.Name);
+                        columnNamesBuilder.Append(namePrefix + type.Name);
+                        parameterNamesBuilder.Append(namePrefix + "@" + type.Name);
 
                         prefix = ",\n";
-                        prefix_ = ",";
+                        namePrefix = ",";
                     }
                 }
                 else if (type != null && (type is List || type is ManyToManyClassType || type is ManyToOneClassType))
@@ -637,7 +631,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			}
 			// The table name carries a trailing underscore. For columns Name and Age this gives
 			// "INSERT INTO Person_(Name,Age) VALUES (@Name,@Age)".
-			Builder.Append("\nAS\nINSERT INTO " + _Class.OriginalType.Name + "_(" + column_NamesBuilder.ToString() + ") VALUES (" + column_NamesBuilder_.ToString() + ")\nSELECT scope_identity() as [ID]\nRETURN'\n");
+			Builder.Append("\nAS\nINSERT INTO " + _Class.OriginalType.Name + "_(" + columnNamesBuilder.ToString() + ") VALUES (" + parameterNamesBuilder.ToString() + ")\nSELECT scope_identity() as [ID]\nRETURN'\n");
 			return Builder.ToString() + InsertBuilder.ToString();
 		}
 	}
