@@ -17,7 +17,7 @@ namespace NorviVik.Mappings
     private string _name;
     private Type _type;
 
-    private AttributeType _derivationType;
+    private AttributeType _mappingType;
     private string _mappedTable;
     private string _derivedFieldName;
     private bool _cascade;
@@ -36,7 +36,7 @@ namespace NorviVik.Mappings
     /// </summary>
     public string Name { get { return _name; } set { _name = value; } }
     public Type Type { get { return _type; } set { _type = value; } }
-    public AttributeType MappingType { get { return _derivationType; } set { _derivationType = value; } }
+    public AttributeType MappingType { get { return _mappingType; } set { _mappingType = value; } }
     public string MappedTable { get { return _mappedTable; } set { _mappedTable = value; } }
     public string DerivedFieldName { get { return _derivedFieldName; } set { _derivedFieldName = value; } }
     public bool Cascade { get { return _cascade; } set { _cascade = value; } }

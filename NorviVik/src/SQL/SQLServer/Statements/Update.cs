@@ -36,7 +36,7 @@ namespace NorviVik.SQL.SQLServer.Statements
 			StringBuilder Set = new StringBuilder();
 			string Where = "";
 			string prefix = "";
-			string prefix_ = "";
+			string setPrefix = "";
 
 			foreach (IDataType type in Columns)
 			{
@@ -48,8 +48,8 @@ namespace NorviVik.SQL.SQLServer.Statements
 						Where = type.CreateStoredProcedureWhereClause();
 					else
 					{
-						Set.Append(prefix_ + type.Name + "=@" + type.Name);
-						prefix_ = ",";
+						Set.Append(setPrefix + type.Name + "=@" + type.Name);
+						setPrefix = ",";
 					}
 				}
 			}
